@@ -1,0 +1,317 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using HI.Entity;
+using HI.Utility;
+using HI.Common_BLL;
+using HI.Enums;
+using HI.Authentication_BLL;
+using HI.WorkflowManagement_BLL;
+using System.Data.SqlClient;
+using ALSARIA.Trade.Billing_BLL.Dal;
+using ALSARIA.Trade.Base_BLL;
+using ALSARIA.Trade.Billing_BLL.Models;
+using HI.Finance.GeneralAccounting_BLL;
+
+namespace ALSARIA.Trade.Billing_BLL
+{
+    public class CostBillBll : BargehBll
+    {
+        #region Dals
+        private CostBillDal CostBillDal;
+        #endregion
+        #region construction
+        public CostBillBll(CurrentUserView currentUser)
+            : base(currentUser, NoeBargeh.صورتحسابهزینه)
+        {
+            this.CostBillDal = new CostBillDal(currentUser);
+        }
+        #endregion
+
+        #region Operational Method
+
+        #region Add
+        public bool Add(Bargeh entity, List<BargehDetail> lstDetail, HesabdariDBDataContext db)
+        {
+            CheckFormFields(entity, lstDetail, db, false);
+            CheckCountOfLicenseType(db);
+
+            var objFinanceCycleBll = new Finance_CycleBll(CurrentUser);
+            if (!objFinanceCycleBll.FinanceIsOpen(entity.FC_ID, db))
+            {
+                res.FarsiMessage = objFinanceCycleBll.LastOperationResult.FarsiMessage;
+                throw new HiException(res);
+            }
+            var fc = objFinanceCycleBll.GetByID(entity.FC_ID, db);
+            if (fc.Code != entity.Tarikh.getYear())
+            {
+                res.FarsiMessage = FarsiMessages.TarikhEshtebahAst;
+                throw new HiException(res);
+            }
+
+            #region AddID
+            if (entity.ID == 0)
+                entity.ID = CostBillDal.FindFreeID(db);
+            else if (CostBillDal.Exists(entity.ID, db))
+            {
+                res.FarsiMessage = FarsiMessages.CodeTekrariAst;
+                throw new HiException(res);
+            }
+            #endregion
+            #region AddCode
+            if (entity.Code == 0)
+                entity.Code = FindFreeCode(entity.FC_ID, entity.Pro_ID_VahedMali, db);
+            else if (ExistsCode(entity.FC_ID, entity.Pro_ID_VahedMali, 0, entity.Code, db))
+            {
+                res.FarsiMessage = FarsiMessages.CodeTekrariAst;
+                throw new HiException(res);
+            }
+
+            #endregion 
+            entity.Dom_ID_Vaziat = (short)BargehState.پسنویس;
+            entity.Dom_ID_Noe = (short)NoeBargeh.صورتحسابهزینه;
+
+            if (!SetPersonalizationInfo(entity))
+                throw new HiException(res);
+
+            MatterBll objMatterBll = new MatterBll(CurrentUser);
+            entity.Mat_ID = objMatterBll.Add(entity.FC_ID, entity.Pro_ID_VahedMali, MatterType.صورتحسابهزینه, db).ID;
+
+            entity.BargehDetails = new List<BargehDetail>();
+            if (lstDetail != null)
+            {
+                foreach (var item in lstDetail)
+                {
+                    item.Guid = Guid.NewGuid().ToString();
+                    entity.BargehDetails.Add(Clones.Clone<BargehDetail>(item));
+                }
+            }
+
+            #region Commit
+            CostBillDal.Add(entity, db);
+            #endregion
+
+            this.UpdateAkharinFaaliat(entity,db);
+            res.FarsiMessage = FarsiMessages.BargehSabtShod;
+            return true;
+        }
+
+        public void CheckFormFields(Bargeh entity, List<BargehDetail> lstDetail, HesabdariDBDataContext db, bool forEdit)
+        {
+            if (entity == null)
+            {
+                res.FarsiMessage = FarsiMessages.EntityIsNull;
+                res.EnglishMessage = FarsiMessages.EntityIsNull_en;
+                throw new HiException(res);
+            }
+
+            if (forEdit)
+            {
+                if (entity.ID == 0)
+                {
+                    res.FarsiMessage = FarsiMessages.NoRecordFound;
+                    throw new HiException(res);
+
+                }
+                if (!CostBillDal.Exists(entity.ID, db))
+                {
+                    res.FarsiMessage = FarsiMessages.NoRecordFound;
+                    throw new HiException(res);
+                }
+            }
+
+            if (entity.FC_ID == 0)
+            {
+                res.FarsiMessage = FarsiMessages.AkharinMaliMovjoodNist;
+                res.EnglishMessage = FarsiMessages.AkharinMaliMovjoodNist_en;
+                throw new HiException(res);
+            }
+            if (entity.Pro_ID_VahedMali == 0)
+            {
+                res.FarsiMessage = FarsiMessages.ProIDVahedMaliDehniIsNull;
+                res.EnglishMessage = FarsiMessages.ProIDVahedMaliDehniIsNull_en;
+                throw new HiException(res);
+            }
+
+            if (!(entity.Con_ID > 0))
+            {
+                LastOperationResult.FarsiMessage = FarsiMessages.ContractNotDefinied;
+                throw new HiException(res);
+            }
+
+            if (!(entity.Taf_ID_Moshtari > 0))
+            {
+                LastOperationResult.FarsiMessage = FarsiMessages.Taf_ID_MoshtariNotDefined;
+                throw new HiException(res);
+            }
+
+            if (!(entity.Tarikh > 0))
+            {
+                LastOperationResult.FarsiMessage = FarsiMessages.TarikhEshtebahAst;
+                throw new HiException(res);
+            }
+
+            if (lstDetail == null || lstDetail.Count == 0)
+            {
+                res.FarsiMessage = FarsiMessages.DetailNotFound;
+                res.EnglishMessage = FarsiMessages.DetailNotFound_en;
+                throw new HiException(res);
+            }
+
+            #region ValidateAmount
+            if (lstDetail.Where(bd => bd.Mablagh <= 0).Any())
+            {
+                res.FarsiMessage = FarsiMessages.AmountNotDefined;
+                res.EnglishMessage = FarsiMessages.AmountNotDefined_en;
+                throw new HiException(res);
+            }
+            #endregion
+
+            #region ValidateCount
+
+            foreach (var item in lstDetail)
+            {
+                if (item.Meghdar1 == 0)
+                    item.Meghdar1 = 1;
+                if (item.Meghdar2 == 0)
+                    item.Meghdar2 = 1;
+            }
+
+            if (lstDetail.Where(bd => bd.Tedad <= 0).Any())
+            {
+                res.FarsiMessage = FarsiMessages.CountNotDefined;
+                res.EnglishMessage = FarsiMessages.CountNotDefined_en;
+                throw new HiException(res);
+            }
+
+            #endregion
+        }
+
+        private bool SetPersonalizationInfo(Bargeh entity)
+        {
+            if (entity.Kar_ID == 0)
+                entity.Kar_ID = CurrentUser.ID;
+
+            entity.TarikhSabt = PersianNowDate.NowInt();
+            entity.SaatSabt = PersianNowDate.NowTimeInt();
+
+            return true;
+        }
+        #endregion
+
+        #region Update
+        public bool Update(Bargeh entity, List<BargehDetail> lstDetail, HesabdariDBDataContext db)
+        {
+            CheckFormFields(entity, lstDetail, db, false);
+            CheckCountOfLicenseType(db);
+
+            var objFinanceCycleBll = new Finance_CycleBll(CurrentUser);
+            if (!objFinanceCycleBll.FinanceIsOpen(entity.FC_ID, db))
+            {
+                res.FarsiMessage = objFinanceCycleBll.LastOperationResult.FarsiMessage;
+                throw new HiException(res);
+            }
+            var fc = objFinanceCycleBll.GetByID(entity.FC_ID, db);
+            if (fc.Code != entity.Tarikh.getYear())
+            {
+                res.FarsiMessage = FarsiMessages.TarikhEshtebahAst;
+                throw new HiException(res);
+            }
+
+            entity.Dom_ID_Vaziat = (short)BargehState.پسنویس;
+            entity.Dom_ID_Noe = (short)NoeBargeh.صورتحسابهزینه;
+
+            if (!SetPersonalizationInfo(entity))
+                throw new HiException(res);
+
+            VoucherRefrenceIDBll objVoucherRefrenceIdBll = new VoucherRefrenceIDBll(CurrentUser);
+            VoucherRefrenceID objVoucherRefrenceId = objVoucherRefrenceIdBll.GetByCodeBargeh(entity.ID, db);
+            if (objVoucherRefrenceId != null && objVoucherRefrenceId.Vou_ID > 0)
+            {
+                res.FarsiMessage = FarsiMessages.EmkanAdamVirayeshBargeh + Environment.NewLine + FarsiMessages.FactorHasVoucher;
+                throw new HiException(res);
+            }
+            string jsonOld = HI.Utility.Json.ToJson(GetByID(entity.ID, db));
+
+            #region Property
+            CostBillDal.DeleteProperty(entity.ID, db);
+            #endregion
+            #region Detail
+            if (CostBillDal.DeleteDetail(entity.ID, db))
+            {
+                entity.BargehDetails = new List<BargehDetail>();
+                foreach (var item in lstDetail)
+                {
+                    entity.BargehDetails.Add(Clones.Clone<BargehDetail>(item));
+                }
+            }
+            if (entity.BargehDetails != null)
+            {
+                foreach (var item in entity.BargehDetails)
+                {
+                    if (string.IsNullOrEmpty(item.Guid))
+                        item.Guid = Guid.NewGuid().ToString();
+                }
+            }
+            #endregion
+            #region Commit
+
+            this.UpdateAkharinFaaliat(entity,db);
+            CostBillDal.Update(jsonOld, entity, db);
+
+            #endregion
+
+            return true;
+        }
+        #endregion
+
+        #region Delete
+        public bool Delete(int Bar_ID, HesabdariDBDataContext db)
+        {
+            var objAuthenticationBll = new AuthenticationBll(CurrentUser);
+
+            var el = GetByID(Bar_ID, db);
+            var objFinanceCycleBll = new Finance_CycleBll(CurrentUser);
+            if (!objFinanceCycleBll.FinanceIsOpen(el.FC_ID, db))
+            {
+                res.FarsiMessage = objFinanceCycleBll.LastOperationResult.FarsiMessage;
+                throw new HiException(res);
+            }
+
+            VoucherRefrenceIDBll objVoucherRefrenceIdBll = new VoucherRefrenceIDBll(CurrentUser);
+            VoucherRefrenceID objVoucherRefrenceId = objVoucherRefrenceIdBll.GetByCodeBargeh(Bar_ID, db);
+            if (objVoucherRefrenceId != null && objVoucherRefrenceId.Vou_ID > 0)
+            {
+                res.FarsiMessage = FarsiMessages.EmkanAdamVirayeshBargeh + Environment.NewLine + FarsiMessages.FactorHasVoucher;
+                throw new HiException(res);
+            }
+
+            string jsonOld = HI.Utility.Json.ToJson(el);
+
+            CostBillDal.DeleteProperty(Bar_ID, db);
+
+            CostBillDal.DeleteDetail(Bar_ID, db);
+
+            CostBillDal.Delete(jsonOld, Bar_ID, db);
+            return true;
+        }
+        #endregion
+
+        #region Get All
+        public List<CostBillView> GetAllView(List<int> lstFc_IDs, int sDate, int eDate, HesabdariDBDataContext db)
+        {
+            bool systemActivationProject = false;
+            try
+            {
+                systemActivationProject = (new SystemActivationBll(CurrentUser)).IsActiveProjectVoucherSystem(db);
+            }
+            catch
+            {
+            }
+
+            return this.CostBillDal.GetAllView(lstFc_IDs, sDate, eDate, systemActivationProject, db);
+        }
+        #endregion
+        #endregion
+    }
+}
