@@ -1,17 +1,17 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using HI.Entity;
-using HI.Utility;
-using HI.Common_BLL;
-using HI.Enums;
-using HI.Authentication_BLL;
-using HI.WorkflowManagement_BLL;
+using ALSARIA.Entity;
+using ALSARIA.Utility;
+using ALSARIA.Common_BLL;
+using ALSARIA.Enums;
+using ALSARIA.Authentication_BLL;
+using ALSARIA.WorkflowManagement_BLL;
 using System.Data.SqlClient;
 using ALSARIA.Trade.Billing_BLL.Dal;
 using ALSARIA.Trade.Base_BLL;
 using ALSARIA.Trade.Billing_BLL.Models;
-using HI.Finance.GeneralAccounting_BLL;
+using ALSARIA.Finance.GeneralAccounting_BLL;
 
 namespace ALSARIA.Trade.Billing_BLL
 {
@@ -231,7 +231,7 @@ namespace ALSARIA.Trade.Billing_BLL
                 res.FarsiMessage = FarsiMessages.EmkanAdamVirayeshBargeh + Environment.NewLine + FarsiMessages.FactorHasVoucher;
                 throw new HiException(res);
             }
-            string jsonOld = HI.Utility.Json.ToJson(GetByID(entity.ID, db));
+            string jsonOld = ALSARIA.Utility.Json.ToJson(GetByID(entity.ID, db));
 
             #region Property
             CostBillDal.DeleteProperty(entity.ID, db);
@@ -286,7 +286,7 @@ namespace ALSARIA.Trade.Billing_BLL
                 throw new HiException(res);
             }
 
-            string jsonOld = HI.Utility.Json.ToJson(el);
+            string jsonOld = ALSARIA.Utility.Json.ToJson(el);
 
             CostBillDal.DeleteProperty(Bar_ID, db);
 

@@ -1,18 +1,18 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using HI.Entity;
-using HI.Utility;
-using HI.Common_BLL;
-using HI.Enums;
-using HI.Authentication_BLL;
+using ALSARIA.Entity;
+using ALSARIA.Utility;
+using ALSARIA.Common_BLL;
+using ALSARIA.Enums;
+using ALSARIA.Authentication_BLL;
 using ALSARIA.Trade.Billing_BLL.Dal;
 using ALSARIA.Trade.Base_BLL;
-using HI.WorkflowManagement_BLL;
+using ALSARIA.WorkflowManagement_BLL;
 using System.Data.SqlClient;
-using HI.Finance.GeneralAccounting_BLL;
-using HI.Store.Account_BLL.Referential;
-using HI.Store.Account_BLL;
+using ALSARIA.Finance.GeneralAccounting_BLL;
+using ALSARIA.Store.Account_BLL.Referential;
+using ALSARIA.Store.Account_BLL;
 using ALSARIA.Trade.Billing_BLL.Models;
 
 namespace ALSARIA.Trade.Billing_BLL
@@ -237,7 +237,7 @@ namespace ALSARIA.Trade.Billing_BLL
             objStoreAccountBll.CheckByBar_ID(entity.ID, db);
             #endregion
 
-            string jsonOld = HI.Utility.Json.ToJson(GetByID(entity.ID, db));
+            string jsonOld = ALSARIA.Utility.Json.ToJson(GetByID(entity.ID, db));
 
             #region Property
             DeductionContractDal.DeleteProperty(entity.ID, db);
@@ -304,7 +304,7 @@ namespace ALSARIA.Trade.Billing_BLL
             objStoreAccountBll.CheckByBar_ID(el.ID, db);
             #endregion
 
-            string jsonOld = HI.Utility.Json.ToJson(el);
+            string jsonOld = ALSARIA.Utility.Json.ToJson(el);
 
             DeductionContractDal.DeleteProperty(Bar_ID, db);
 

@@ -1,17 +1,17 @@
-using HI.Entity;
+using ALSARIA.Entity;
 using ALSARIA.Trade.Base_BLL;
 using System;
 using System.Data.SqlClient;
-using HI.Users_BLL;
-using HI.Utility;
+using ALSARIA.Users_BLL;
+using ALSARIA.Utility;
 using System.Collections.Generic;
-using HI.Enums;
+using ALSARIA.Enums;
 using System.Linq;
-using HI.Entity.Config;
-using HI.Authentication_BLL;
-using HI.Controls_BLL;
-using HI.WorkflowManagement_BLL;
-using HI.Finance.VoucherHandler_BLL.Models;
+using ALSARIA.Entity.Config;
+using ALSARIA.Authentication_BLL;
+using ALSARIA.Controls_BLL;
+using ALSARIA.WorkflowManagement_BLL;
+using ALSARIA.Finance.VoucherHandler_BLL.Models;
 
 namespace ALSARIA.Trade.Billing_BLL
 {
@@ -314,7 +314,7 @@ namespace ALSARIA.Trade.Billing_BLL
             }
             #endregion
 
-            var oldEntityString = HI.Utility.Json.ToJson(GetByID(entity.ID, db));
+            var oldEntityString = ALSARIA.Utility.Json.ToJson(GetByID(entity.ID, db));
             foreach (var item in entity.BillingItems)
                 item.ID = 0;
             foreach (var row in entity.BillingProperties)

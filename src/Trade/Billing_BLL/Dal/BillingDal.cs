@@ -1,10 +1,10 @@
 using System.Collections.Generic;
 using System.Linq;
 using Dapper;
-using HI.Entity;
+using ALSARIA.Entity;
 using System.Data.SqlClient;
 using ALSARIA.Trade.Billing_BLL.Models;
-using HI.Utility;
+using ALSARIA.Utility;
 using Microsoft.EntityFrameworkCore;
 using System;
 
