@@ -39,7 +39,7 @@ namespace ALSARIA.Trade.Billing_BLL.Dal
                             where a.Com_ID=@com_ID", 2071) + (lstFc_IDs.Count > 0 ? " and a.Fc_ID in (" + string.Join(",", lstFc_IDs) + ")" : "")
                             + (sDate > 0 ? " and s.Tarikh >= " + sDate.ToString() : "")
                             + (eDate > 0 ? " and s.Tarikh <= " + eDate.ToString() : "");
-            List<StoreDeductionView> lst = cnn.Query<StoreDeductionView>(res).ToList();
+            List<StoreDeductionView> lst = cnn.Query<StoreDeductionView>(res, new { com_ID = comId }).ToList();
             return lst;
         }
     }

@@ -265,5 +265,25 @@ namespace ALSARIA.Trade.Billing_BLL.Dal
             return confirmDate;
         }
 
+        /// <summary>
+        /// ردیف های قرارداد: کالا یا خدمت، با کد و عنوان کالا یا تفصیلی آن
+        /// </summary>
+        public List<ContractItemsSelector> GetContractItems(int conId, HesabdariDBDataContext db)
+        {
+            int kala = (int)Enums.ContractItemServiceType.کالا, khedmat = (int)Enums.ContractItemServiceType.خدمت;
+            var lst = (from ci in db.ContractItems
+                       join k in db.Kalas on ci.Reference_ID equals k.ID
+                       where ci.Con_ID == conId && ci.Dom_ID_Service == kala
+                       select new ContractItemsSelector() { CI_ID = ci.ID, Dom_ID_Service = ci.Dom_ID_Service, Reference_ID = ci.Reference_ID, Code = k.Code, Title = k.Title, Quantity = ci.Quantity, Price = ci.Price })
+                       .ToList();
+            lst.AddRange(from ci in db.ContractItems
+                         join t in db.Tafsilis on (long)ci.Reference_ID equals t.ID
+                         where ci.Con_ID == conId && ci.Dom_ID_Service == khedmat
+                         select new ContractItemsSelector() { CI_ID = ci.ID, Dom_ID_Service = ci.Dom_ID_Service, Reference_ID = ci.Reference_ID, Code = (int)t.Code, Title = t.Title, Quantity = ci.Quantity, Price = ci.Price });
+            foreach (var row in lst)
+                row.Dom_Title_RowService = ((Enums.ContractItemServiceType)row.Dom_ID_Service).ToString();
+            return lst.OrderBy(r => r.CI_ID).ToList();
+        }
+
     }
 }

@@ -70,7 +70,7 @@ namespace ALSARIA.Trade.Billing_BLL.Dal
                          Taf_Code = grp.Key.t.Code,
                          Taf_Title = grp.Key.t.Title,
                          Taf_Title_Atf = grp.Key.t2.Title,
-                         SaatSabt = (grp.Key.b.SaatSabt == null ? 0 : grp.Key.b.SaatSabt.Value),
+                         SaatSabt = (grp.Key.b.SaatSabt == null ? (short)0 : grp.Key.b.SaatSabt.Value),
                          Sharh = grp.Key.b.Sharh,
                          Tarikh = grp.Key.b.Tarikh,
                          JamKala = grp.Sum(a => (decimal)a.bd.Tedad * (decimal)a.bd.Meghdar1 * (decimal)a.bd.Meghdar2 * a.bd.Mablagh),
@@ -81,6 +81,55 @@ namespace ALSARIA.Trade.Billing_BLL.Dal
             p = p.OrderByDescending(c => c.Tarikh);
             lstCostBillViews = p.Skip(a).Take(n).ToList();
             return lstCostBillViews;
+        }
+
+        /// <summary>
+        /// صورتحساب های هزینه شرکت در سالهای مالی و بازه تاریخ (لیست خالی یا صفر: بدون شرط) با جمع مبالغ و سند آنها
+        /// </summary>
+        public List<CostBillView> GetAllView(List<int> lstFc_IDs, int sDate, int eDate, bool loadVoucher, HesabdariDBDataContext db)
+        {
+            short noe = (short)Enums.NoeBargeh.صورتحسابهزینه;
+            var lst = (from b in db.Bargehs
+                       where b.Com_ID == comId && b.Dom_ID_Noe == noe
+                           && (lstFc_IDs.Count == 0 || lstFc_IDs.Contains(b.FC_ID))
+                           && (sDate == 0 || b.Tarikh >= sDate) && (eDate == 0 || b.Tarikh <= eDate)
+                       orderby b.Tarikh descending
+                       select new CostBillView()
+                       {
+                           ID = b.ID,
+                           Mat_ID = b.Mat_ID,
+                           Code = b.Code,
+                           Tarikh = b.Tarikh,
+                           Con_ID = b.Con_ID ?? 0,
+                           Sharh = b.Sharh,
+                           Vaziat = b.Dom_ID_Vaziat ?? 0,
+                           CodeKarbar = b.Kar_ID,
+                           TarikhSabt = b.TarikhSabt ?? 0,
+                           SaatSabt = b.SaatSabt ?? 0,
+                           JamKala = db.BargehDetails.Where(bd => bd.Bargeh_ID == b.ID).Sum(bd => (decimal)bd.Tedad * (decimal)bd.Meghdar1 * (decimal)bd.Meghdar2 * bd.Mablagh),
+                       }).ToList();
+            foreach (var row in lst)
+            {
+                var con = db.Contracts.FirstOrDefault(r => r.ID == row.Con_ID);
+                if (con != null)
+                {
+                    row.Con_Code = con.Code;
+                    row.Con_Title = con.Title;
+                }
+                if (!loadVoucher)
+                    continue;
+                var vou = (from r in db.VoucherRefrenceIDs
+                           join v in db.Vouchers on r.Vou_ID equals v.ID
+                           where r.Bar_ID == row.ID
+                           select v).FirstOrDefault();
+                if (vou != null)
+                {
+                    row.Vou_ID = vou.ID;
+                    row.Vou_Code = vou.Code;
+                    row.Vou_Tarikh = vou.Tarikh;
+                }
+            }
+            return lst;
         }
     }
 }
