@@ -106,7 +106,7 @@ namespace ALSARIA.Trade.Billing_BLL.Dal
                            CodeKarbar = b.Kar_ID,
                            TarikhSabt = b.TarikhSabt ?? 0,
                            SaatSabt = b.SaatSabt ?? 0,
-                           JamKala = db.BargehDetails.Where(bd => bd.Bargeh_ID == b.ID).Sum(bd => (decimal)bd.Tedad * (decimal)bd.Meghdar1 * (decimal)bd.Meghdar2 * bd.Mablagh),
+                           JamKala = db.BargehDetails.Where(bd => bd.Bargeh_ID == b.ID).Sum(bd => (decimal?)bd.Tedad * (decimal)bd.Meghdar1 * (decimal)bd.Meghdar2 * bd.Mablagh) ?? 0,
                        }).ToList();
             foreach (var row in lst)
             {
