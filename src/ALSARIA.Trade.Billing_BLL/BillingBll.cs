@@ -184,7 +184,7 @@ namespace ALSARIA.Trade.Billing_BLL
                 if (!row.TarikhSabt.IsValidDate())
                     row.TarikhSabt = PersianNowDate.NowInt();
                 if (row.SaatSabt <= 0)
-                    row.SaatSabt = (int)PersianNowDate.NowTimeInt();
+                    row.SaatSabt = PersianNowDate.NowTimeInt();
             }
             SetGuid(entity);
             _Dal.Add(entity, db);
@@ -284,7 +284,7 @@ namespace ALSARIA.Trade.Billing_BLL
                 res.FarsiMessage = _cycleBLL.LastOperationResult.FarsiMessage;
                 throw new HiException(res);
             }
-            var cycle = _cycleBLL.GetByID(entity.FC_ID, db) as Finance_Cycle;
+            var cycle = _cycleBLL.GetByID(entity.FC_ID, db);
             if (cycle.Code != entity.Tarikh.getYear())
             {
                 res.FarsiMessage = "سال مالی انتخاب شده با تاریخ وارد شده برابر نمی باشد";
@@ -326,7 +326,7 @@ namespace ALSARIA.Trade.Billing_BLL
                 if (!row.TarikhSabt.IsValidDate())
                     row.TarikhSabt = PersianNowDate.NowInt();
                 if (row.SaatSabt <= 0)
-                    row.SaatSabt = (int)PersianNowDate.NowTimeInt();
+                    row.SaatSabt = PersianNowDate.NowTimeInt();
             }
             _Dal.DeleteItems(entity.ID, db);
             _Dal.DeleteProperties(entity.ID, db);
@@ -385,7 +385,7 @@ namespace ALSARIA.Trade.Billing_BLL
                 throw new HiException(res);
             }
             var oldEntityString = Json.ToJson(entity);
-            new AttachmentBll(CurrentUser).Delete(AttachmentType.صورت_وضعیت, (long)id, db);
+            new AttachmentBll(CurrentUser).Delete(AttachmentType.صورت_وضعیت, id, db);
             _Dal.DeleteItems(id, db);
             _Dal.DeleteProperties(entity.ID, db);
             _Dal.Delete(oldEntityString, id, db);
@@ -737,7 +737,7 @@ namespace ALSARIA.Trade.Billing_BLL
             var returnVal = new VocuherSettingParams();
             returnVal.Marja = MarjaSanad.صورتوضعیت;
             returnVal.VoucherDate = bil.Tarikh;
-            returnVal.VoucherTime = (int)PersianNowDate.NowTimeInt();
+            returnVal.VoucherTime = PersianNowDate.NowTimeInt();
             returnVal.OrgId = bil.Pro_ID_VahedMali;
             returnVal.FcId = bil.FC_ID;
             returnVal.PatternType = SanadPatternType.صورت_وضعیت;

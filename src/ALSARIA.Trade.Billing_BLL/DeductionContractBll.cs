@@ -322,7 +322,7 @@ namespace ALSARIA.Trade.Billing_BLL
             bool systemActivationProject = false;
             try
             {
-                systemActivationProject = ((SystemActivationBllCnn)new SystemActivationBll(CurrentUser)).IsActiveProjectVoucherSystem(cnn);
+                systemActivationProject = (new SystemActivationBll(CurrentUser)).IsActiveProjectVoucherSystem(cnn);
             }
             catch
             {
