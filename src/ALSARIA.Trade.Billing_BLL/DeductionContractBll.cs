@@ -274,8 +274,6 @@ namespace ALSARIA.Trade.Billing_BLL
         #region Delete
         public bool Delete(int Bar_ID, HesabdariDBDataContext db)
         {
-            var objAuthenticationBll = new AuthenticationBll(CurrentUser);
-
             var el = GetByID(Bar_ID, db);
             var objFinanceCycleBll = new Finance_CycleBll(CurrentUser);
             if (!objFinanceCycleBll.FinanceIsOpen(el.FC_ID, db))

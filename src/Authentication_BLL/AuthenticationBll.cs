@@ -7,14 +7,6 @@ using Dapper;
 
 namespace ALSARIA.Authentication_BLL
 {
-    public class AuthenticationBll : BLL
-    {
-        public AuthenticationBll(CurrentUserView currentUser)
-            : base(currentUser)
-        {
-        }
-    }
-
     /// <summary>
     /// تنظیمات کدگذاری
     /// </summary>

@@ -216,8 +216,7 @@ namespace ALSARIA.Trade.Billing_BLL.Dal
                .Where(r => r.b.Con_ID == conId && r.b.ID != bilIdExpect)
                .Select(r => (decimal)r.bi.QuantityConfirm * r.bi.PriceConfirm).Sum();
 
-            decimal finalResult = (result == null) ? 0 : Convert.ToDecimal(result);
-            return finalResult;
+            return result;
         }
 
         /// <summary>
