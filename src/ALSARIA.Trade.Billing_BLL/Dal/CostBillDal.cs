@@ -14,9 +14,8 @@ namespace ALSARIA.Trade.Billing_BLL.Dal
     {
         public CostBillDal(CurrentUserView currentUser) : base(currentUser) { }
 
-        public List<CostBillView> GetAll(int a, int n, string w, string o)
+        public List<CostBillView> GetAll(int skip, int take, string search, string o)
         {
-            List<CostBillView> lstCostBillViews = new List<CostBillView>();
             var q = (from b in cnn.GetTable<ALSARIA.Entity.Bargeh>()
                      join bd in cnn.GetTable<ALSARIA.Entity.BargehDetail>() on b.ID equals bd.Bargeh_ID
                      join con in cnn.GetTable<ALSARIA.Entity.Contract>() on bd.Con_ID equals con.ID
@@ -27,9 +26,9 @@ namespace ALSARIA.Trade.Billing_BLL.Dal
                          bd,
                          con
                      });
-            if (w != null && w != "")
+            if (search != null && search != "")
             {
-                q = q.Where(c => DbFunc.LikeQueryTamaam(c.b.Sharh + "|" + c.b.Tarafeh + "|" + c.b.SoratMoshakhase + "|" + c.b.Tarikh, w));
+                q = q.Where(c => DbFunc.LikeQueryTamaam(c.b.Sharh + "|" + c.b.Tarafeh + "|" + c.b.SoratMoshakhase + "|" + c.b.Tarikh, search));
             }
 
 
@@ -79,8 +78,7 @@ namespace ALSARIA.Trade.Billing_BLL.Dal
                      });
 
             p = p.OrderByDescending(c => c.Tarikh);
-            lstCostBillViews = p.Skip(a).Take(n).ToList();
-            return lstCostBillViews;
+            return p.Skip(skip).Take(take).ToList();
         }
 
         /// <summary>
