@@ -16,7 +16,7 @@ namespace ALSARIA.Trade.Billing_BLL.Dal
 
         public List<StoreDeductionView> GetAllView(List<int> lstFc_IDs, int sDate, int eDate, bool loadVoucher, SqlConnection cnn)
         {
-            string res = string.Format(@"select a.ID, a.Sanad_ID, a.Peim_ID, a.Tanzim_ID, a.Mosavab_ID, a.Tafsili_ID, a.HesabType, a.Tafsili_ID2, a.Fc_ID, a.Ghabz_ID
+            string query = string.Format(@"select a.ID, a.Sanad_ID, a.Peim_ID, a.Tanzim_ID, a.Mosavab_ID, a.Tafsili_ID, a.HesabType, a.Tafsili_ID2, a.Fc_ID, a.Ghabz_ID
                             ,s.Code Sanad_Code
                             ,s.Tarikh Sanad_Tarikh
 							,ct.Code Con_Code
@@ -39,7 +39,7 @@ namespace ALSARIA.Trade.Billing_BLL.Dal
                             where a.Com_ID=@com_ID", 2071) + (lstFc_IDs.Count > 0 ? " and a.Fc_ID in (" + string.Join(",", lstFc_IDs) + ")" : "")
                             + (sDate > 0 ? " and s.Tarikh >= " + sDate.ToString() : "")
                             + (eDate > 0 ? " and s.Tarikh <= " + eDate.ToString() : "");
-            List<StoreDeductionView> lst = cnn.Query<StoreDeductionView>(res, new { com_ID = comId }).ToList();
+            List<StoreDeductionView> lst = cnn.Query<StoreDeductionView>(query, new { com_ID = comId }).ToList();
             return lst;
         }
     }
